@@ -109,7 +109,7 @@ Bucle.Escribir("trofeo");
 Bucle.Fotograma();
 Mundo.ImprimirPantalla();
 Mundo.Plugin.Config.Bind("7 - Buscador de cofres", "SoloVinculados", false, "").Value = true;
-Bucle.Fotograma(10);
+Bucle.Fotograma(11);
 Mundo.ImprimirPantalla();
 Mundo.Plugin.Config.Bind("7 - Buscador de cofres", "SoloVinculados", false, "").Value = false;
 
