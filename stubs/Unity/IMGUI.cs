@@ -236,7 +236,7 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>A click gives the field the keyboard; while it has it, typed keys edit its text.</summary>
+        /// <summary>A click gives the field the keyboard; while it has it, typed characters are added to its text.</summary>
         internal static string Campo(string texto)
         {
             int id = NuevoId();
@@ -248,8 +248,7 @@ namespace UnityEngine
             }
             else if (ev.type == EventType.KeyDown && GUIUtility.keyboardControl == id)
             {
-                if (ev.keyCode == KeyCode.Backspace && texto.Length > 0) texto = texto.Substring(0, texto.Length - 1);
-                else if (ev.character != '\0') texto += ev.character;
+                if (ev.character != '\0') texto += ev.character;
                 ev.Use();
             }
             Anotar("campo", texto, "«" + texto + (GUIUtility.keyboardControl == id ? "_" : string.Empty) + "»");

@@ -90,7 +90,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Return = 13, Escape = 27,
+        None = 0, Return = 13, Escape = 27,
         J = 106, K = 107, U = 117, W = 119, KeypadEnter = 271, F6 = 287
     }
 
