@@ -64,7 +64,7 @@ namespace UnityEngine
         public static void Pulsar(KeyCode tecla)
         {
             Proximas.Add(tecla);
-            Eventos.Add(new KeyValuePair<Event, Peticion>(new Event { type = EventType.KeyDown, keyCode = tecla }, null));
+            Encolar(new Event { type = EventType.KeyDown, keyCode = tecla });
         }
 
         public static void Mantener(KeyCode tecla, bool abajo)
@@ -83,32 +83,30 @@ namespace UnityEngine
         {
             if (!Pedir("campo", null, fila)) return false;
             foreach (char letra in texto)
-                Eventos.Add(new KeyValuePair<Event, Peticion>(new Event { type = EventType.KeyDown, character = letra }, null));
+                Encolar(new Event { type = EventType.KeyDown, character = letra });
             return true;
         }
 
-        private static bool Pedir(string tipo, string texto, string fila)
-        {
-            Vector2? donde = Dibujo.Donde(new Peticion(tipo, texto, fila));
-            if (donde == null) return false;
-            Eventos.Add(new KeyValuePair<Event, Peticion>(
-                new Event { type = EventType.MouseDown, mousePosition = donde.Value }, new Peticion(tipo, texto, fila)));
-            return true;
-        }
+        private static bool Pedir(string tipo, string texto, string fila) =>
+            EncolarSobre(new Peticion(tipo, texto, fila), new Event { type = EventType.MouseDown }, new Peticion(tipo, texto, fila));
 
-        public static void ClicEn(Vector2 punto)
-        {
-            Eventos.Add(new KeyValuePair<Event, Peticion>(new Event { type = EventType.MouseDown, mousePosition = punto }, null));
-        }
+        public static void ClicEn(Vector2 punto) => Encolar(new Event { type = EventType.MouseDown, mousePosition = punto });
 
         /// <summary>Drags the window that shows this label by <paramref name="delta"/>.</summary>
-        public static bool Arrastrar(string texto, Vector2 delta)
+        public static bool Arrastrar(string texto, Vector2 delta) =>
+            EncolarSobre(new Peticion("texto", texto, null), new Event { type = EventType.MouseDrag, delta = delta });
+
+        /// <summary>Queues the event at the window where the last frame drew what <paramref name="buscada"/> asks for.</summary>
+        private static bool EncolarSobre(Peticion buscada, Event ev, Peticion peticion = null)
         {
-            Vector2? donde = Dibujo.Donde(new Peticion("texto", texto, null));
+            Vector2? donde = Dibujo.Donde(buscada);
             if (donde == null) return false;
-            Eventos.Add(new KeyValuePair<Event, Peticion>(new Event { type = EventType.MouseDrag, mousePosition = donde.Value, delta = delta }, null));
+            ev.mousePosition = donde.Value;
+            Encolar(ev, peticion);
             return true;
         }
+
+        private static void Encolar(Event ev, Peticion peticion = null) => Eventos.Add(new KeyValuePair<Event, Peticion>(ev, peticion));
 
         private static readonly Dictionary<string, MethodInfo> Metodos = new Dictionary<string, MethodInfo>();
 

@@ -107,7 +107,7 @@ public class Inventory
     /// <summary>For the host: puts the item in a given slot, if it is free.</summary>
     public bool AddItem(ItemDrop.ItemData item, Vector2i pos)
     {
-        if (m_inventory.Any(i => i.m_gridPos.x == pos.x && i.m_gridPos.y == pos.y)) return false;
+        if (Ocupada(pos.x, pos.y)) return false;
         item.m_gridPos = pos;
         m_inventory.Add(item);
         return true;
@@ -117,9 +117,11 @@ public class Inventory
     {
         for (int y = 0; y < m_height; y++)
             for (int x = 0; x < m_width; x++)
-                if (!m_inventory.Any(i => i.m_gridPos.x == x && i.m_gridPos.y == y)) return new Vector2i(x, y);
+                if (!Ocupada(x, y)) return new Vector2i(x, y);
         throw new InvalidOperationException(m_name + " is full");
     }
+
+    private bool Ocupada(int x, int y) => m_inventory.Any(i => i.m_gridPos.x == x && i.m_gridPos.y == y);
 
     public bool RemoveItem(ItemDrop.ItemData item) => m_inventory.Remove(item);
 
