@@ -60,7 +60,7 @@ namespace CofreFijo
         {
             // Only Municion gets a different display name, with the accent; the rest show their
             // key unchanged.
-            get { return EsNinguna ? "Sin clasificar" : _clave == Municion._clave ? "Munición" : _clave; }
+            get { return EsNinguna ? "Sin clasificar" : Equals(Municion) ? "Munición" : _clave; }
         }
 
         /// <summary>

@@ -686,6 +686,9 @@ namespace CofreFijo
                     return false;
                 if (!destino.AddItem(item))
                     return false;
+                // An equipped item is taken off as it leaves, so the character stops using it.
+                if (item.m_equipped)
+                    Player.m_localPlayer.UnequipItem(item);
                 origen.RemoveItem(item);
                 return true;
             }
@@ -694,6 +697,8 @@ namespace CofreFijo
             // the original.
             ItemDrop.ItemData parte = item.Clone();
             parte.m_stack = cantidad;
+            // The player keeps wearing the original; the part in the chest is not equipped.
+            parte.m_equipped = false;
             if (!destino.CanAddItem(parte, cantidad))
                 return false;
             if (!destino.AddItem(parte))

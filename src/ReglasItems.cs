@@ -15,7 +15,7 @@ namespace CofreFijo
         private const char SeparadorCampo = '=';
 
         /// <summary>
-        /// Keys are stored in lower case. Asignar, Quitar and Releer lower-case them before use.
+        /// Keys are stored in lower case. Asignar, Quitar, Releer and TryObtener lower-case them before use.
         /// </summary>
         private static Dictionary<string, Categoria> _reglas = new Dictionary<string, Categoria>();
         private static ConfigEntry<string> _almacen;
@@ -32,7 +32,7 @@ namespace CofreFijo
 
         internal static bool TryObtener(string nombreInterno, out Categoria categoria)
         {
-            return _reglas.TryGetValue(nombreInterno, out categoria);
+            return _reglas.TryGetValue(nombreInterno.ToLowerInvariant(), out categoria);
         }
 
         internal static void Asignar(string nombreInterno, Categoria categoria)

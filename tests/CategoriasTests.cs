@@ -168,7 +168,7 @@ namespace CofreFijo.Tests
             Assert.Equal(2, ReglasItems.Cantidad);
             Assert.True(ReglasItems.TryObtener("wood", out Categoria madera));
             Assert.Equal(Categoria.Madera, madera);
-            Assert.True(ReglasItems.TryObtener("stone", out Categoria mineral));
+            Assert.True(ReglasItems.TryObtener("Stone", out Categoria mineral));
             Assert.Equal(Categoria.Minerales, mineral);
         }
 

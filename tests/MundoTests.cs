@@ -78,6 +78,23 @@ namespace CofreFijo.Tests
         }
 
         [Fact]
+        public void J_ConIncluirEquipadoSeQuitaLoEnviadoYLaParteGuardadaNoQuedaPuesta()
+        {
+            Ajustar("2 - General", "IncluirEquipado", true);
+            Ajustar("3 - Reservas", "DejarMinimoMunicion", 5);
+            Vinculo.Marcar(mundo.Libre, true);
+            CofreVinculado("Armero", 5f);
+            ItemDrop.ItemData maza = Poner("Club", 1, 0, 1);
+            maza.m_equipped = true;
+            Poner("ArrowWood", 20, 1, 1).m_equipped = true;
+
+            Assert.Equal("Enviados 2 objetos a 2 cofres", Pulsar(KeyCode.J));
+            Assert.False(maza.m_equipped);
+            Assert.Equal("$item_arrowwood x5 @1,1 (equipado)", Mio.ToString());
+            Assert.Equal("$item_arrowwood x15 @0,0", mundo.Libre.GetInventory().ToString());
+        }
+
+        [Fact]
         public void JyU_SinCofresVinculadosEnRango()
         {
             Vinculo.Marcar(mundo.Lejos, true);

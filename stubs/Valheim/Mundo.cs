@@ -122,6 +122,9 @@ public class Player : MonoBehaviour
 
     public Inventory GetInventory() => m_inventory;
 
+    /// <summary>Takes the item off: the stand-in's equipment is the item's m_equipped flag.</summary>
+    public void UnequipItem(ItemDrop.ItemData item) => item.m_equipped = false;
+
     /// <summary>Moves the player forward while W is held and the game takes input.</summary>
     private void Update()
     {
