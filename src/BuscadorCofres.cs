@@ -330,7 +330,7 @@ namespace CofreFijo
             // Si no entra en el jugador, vuelve al cofre para no perder el objeto
             if (!cofre.AddItem(copia))
             {
-                UnityEngine.Debug.LogError("[CofreFijo] No se pudo devolver al cofre " + copia.m_stack + " x " + copia.m_shared.m_name);
+                Debug.LogError("[CofreFijo] No se pudo devolver al cofre " + copia.m_stack + " x " + copia.m_shared.m_name);
             }
             return false;
         }
@@ -515,7 +515,7 @@ namespace CofreFijo
             GUILayout.Label("Buscar:", GUILayout.Width(56f));
             GUI.SetNextControlName(NombreBuscador);
             _busqueda = GUILayout.TextField(_busqueda ?? "");
-            if (GUILayout.Button("Borrar", GUILayout.Width(AltoMinimoVisible)))
+            if (GUILayout.Button("Borrar", GUILayout.Width(60f)))
             {
                 _busqueda = string.Empty;
                 GUIUtility.keyboardControl = 0;
@@ -597,7 +597,7 @@ namespace CofreFijo
         {
             int margen = GUI.skin.button.margin.horizontal;
             float anchoBotones = AnchoBotonUno + AnchoBotonPila + AnchoBotonTodo + 3 * margen;
-            return Mathf.Max(AltoMinimoVisible, anchoFila - fila.padding.horizontal - TamIcono - anchoBotones - GUI.skin.label.margin.horizontal);
+            return Mathf.Max(60f, anchoFila - fila.padding.horizontal - TamIcono - anchoBotones - GUI.skin.label.margin.horizontal);
         }
 
         private static void DibujarFila(Entrada entrada, float anchoFila)
