@@ -281,8 +281,8 @@ namespace CofreFijo
 
         private static Font FuenteDe(TMP_Text texto, string parteDelNombre)
         {
-            Font file = texto != null && texto.font != null ? texto.font.sourceFontFile : null;
-            if (file != null) return file;
+            Font archivo = texto != null && texto.font != null ? texto.font.sourceFontFile : null;
+            if (archivo != null) return archivo;
 
             return Resources.FindObjectsOfTypeAll<Font>()
                 .FirstOrDefault(f => f.name.IndexOf(parteDelNombre, StringComparison.OrdinalIgnoreCase) >= 0);

@@ -176,7 +176,7 @@ namespace CofreFijo
         {
             // Only an item with a rule of its own is manual; only that case draws in white and
             // shows the Auto button.
-            bool manual = ReglasItems.TryObtener(entrada.Interno, out Categoria cat);
+            bool manual = ReglasItems.TryObtener(entrada.Interno, out _);
             Categoria actual = Categorias.DeItem(entrada.Datos, entrada.Interno);
 
             GUILayout.BeginHorizontal();
