@@ -5,7 +5,7 @@ using Ejemplo;
 using UnityEngine;
 
 // A short fixed scene: the plugin loads, a small world is built, and keys, clicks and typing
-// drive each job. The stand-ins print every centre message, the log and each chest saved.
+// drive each feature. The stand-ins print every centre message, the log and each chest saved.
 Consola.WriteLine("== BepInEx carga el plugin");
 Mundo.CargarPlugin();
 Consola.WriteLine("== F6 antes de entrar a un mundo");

@@ -8,10 +8,8 @@ using UnityEngine;
 
 namespace CofreFijo
 {
-    /// <summary>
-    /// A soft dependency, so the plugin still loads when that mod is absent.
-    /// </summary>
     [BepInPlugin(PluginGuid, PluginName, PluginVersion)]
+    // A soft dependency, so the plugin still loads when that mod is absent.
     [BepInDependency("shudnal.ExtraSlots", BepInDependency.DependencyFlags.SoftDependency)]
     public class CofreFijoPlugin : BaseUnityPlugin
     {
