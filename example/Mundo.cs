@@ -1,6 +1,7 @@
 using System;
 using Consola = System.Console;
 using System.Collections.Generic;
+using BepInEx.Configuration;
 using CofreFijo;
 using UnityEngine;
 
@@ -25,6 +26,9 @@ namespace Ejemplo
         {
             return Plugin ?? (Plugin = new GameObject("BepInEx_Manager").AddComponent<CofreFijoPlugin>());
         }
+
+        /// <summary>A setting of the loaded plugin, as its config file holds it.</summary>
+        public static ConfigEntry<T> Ajuste<T>(string seccion, string clave) => Plugin.Config.Bind(seccion, clave, default(T), "");
 
         public Mundo()
         {

@@ -46,8 +46,8 @@ jugador.m_hovering = null;
 Mundo.Pulsar(KeyCode.K);
 
 Consola.WriteLine("== J: enviar, con reservas de 5 por item y de 20 flechas");
-Mundo.Plugin.Config.Bind("3 - Reservas", "DejarMinimoPorItem", 0, "").Value = 5;
-Mundo.Plugin.Config.Bind("3 - Reservas", "DejarMinimoMunicion", 0, "").Value = 20;
+Mundo.Ajuste<int>("3 - Reservas", "DejarMinimoPorItem").Value = 5;
+Mundo.Ajuste<int>("3 - Reservas", "DejarMinimoMunicion").Value = 20;
 Mundo.Pulsar(KeyCode.J);
 mundo.Imprimir();
 
@@ -58,7 +58,7 @@ mundo.Imprimir();
 
 Consola.WriteLine("== Construir cofres: con AutoVincularNuevos y sin él");
 Container nuevo = mundo.Construir("Cofre nuevo", 10f);
-Mundo.Plugin.Config.Bind("2 - General", "AutoVincularNuevos", true, "").Value = false;
+Mundo.Ajuste<bool>("2 - General", "AutoVincularNuevos").Value = false;
 Container otro = mundo.Construir("Cofre sin vincular", 12f);
 foreach (Container cofre in new[] { mundo.ConMadera, nuevo, otro })
     Consola.WriteLine("    texto de " + cofre.m_name + ": " + cofre.GetHoverText().Replace("\n", " / "));
@@ -108,10 +108,10 @@ Bucle.Clic("Borrar");
 Bucle.Escribir("trofeo");
 Bucle.Fotograma();
 Mundo.ImprimirPantalla();
-Mundo.Plugin.Config.Bind("7 - Buscador de cofres", "SoloVinculados", false, "").Value = true;
+Mundo.Ajuste<bool>("7 - Buscador de cofres", "SoloVinculados").Value = true;
 Bucle.Fotograma(11);
 Mundo.ImprimirPantalla();
-Mundo.Plugin.Config.Bind("7 - Buscador de cofres", "SoloVinculados", false, "").Value = false;
+Mundo.Ajuste<bool>("7 - Buscador de cofres", "SoloVinculados").Value = false;
 
 Consola.WriteLine("== Con el foco en el buscador el chat 'tiene el foco': W no mueve; Enter lo suelta");
 Bucle.Mantener(KeyCode.W, true);
@@ -135,8 +135,8 @@ Bucle.Arrastrar("Cofres cercanos", new Vector2(-300f, -200f));
 Bucle.Fotograma();
 InventoryGui.instance.Hide();
 Bucle.Fotograma();
-Consola.WriteLine("    config: Posicion " + Mundo.Plugin.Config.Bind("7 - Buscador de cofres", "Posicion", new Vector2(), "").Value
-                  + ", Minimizado " + Mundo.Plugin.Config.Bind("7 - Buscador de cofres", "Minimizado", false, "").Value);
+Consola.WriteLine("    config: Posicion " + Mundo.Ajuste<Vector2>("7 - Buscador de cofres", "Posicion").Value
+                  + ", Minimizado " + Mundo.Ajuste<bool>("7 - Buscador de cofres", "Minimizado").Value);
 InventoryGui.instance.Show();
 Bucle.Fotograma();
 Mundo.ImprimirPantalla();
@@ -165,7 +165,7 @@ Mundo.ImprimirPantalla();
 Bucle.Clic("Armaduras");
 Bucle.Fotograma();
 Mundo.ImprimirPantalla();
-Consola.WriteLine("    CategoriasElegidas = " + Mundo.Plugin.Config.Bind("6 - Reglas por item", "CategoriasElegidas", "", "").Value);
+Consola.WriteLine("    CategoriasElegidas = " + Mundo.Ajuste<string>("6 - Reglas por item", "CategoriasElegidas").Value);
 Mundo.Pulsar(KeyCode.Escape);
 Mundo.Pulsar(KeyCode.J);
 Consola.WriteLine("    texto de Cofre nuevo: " + nuevo.GetHoverText().Replace("\n", " / "));
@@ -176,12 +176,12 @@ Bucle.Clic("Limpiar");
 Bucle.Escribir("xyz");
 Bucle.Fotograma();
 Mundo.ImprimirPantalla();
-Consola.WriteLine("    CategoriasElegidas = \"" + Mundo.Plugin.Config.Bind("6 - Reglas por item", "CategoriasElegidas", "", "").Value + "\"");
+Consola.WriteLine("    CategoriasElegidas = \"" + Mundo.Ajuste<string>("6 - Reglas por item", "CategoriasElegidas").Value + "\"");
 
 Consola.WriteLine("== Cambiar la configuración en marcha: palabras de Madera, categorías propias, una regla escrita a mano");
-Mundo.Plugin.Config.Bind("4 - Categorias", "Madera", "", "").Value = "wood,log";
-Mundo.Plugin.Config.Bind("5 - Categorias propias", "Propias", "", "").Value = "Pociones=mead,potion;Gemas";
-Mundo.Plugin.Config.Bind("6 - Reglas por item", "CategoriasElegidas", "", "").Value = "trophydeer=Gemas";
+Mundo.Ajuste<string>("4 - Categorias", "Madera").Value = "wood,log";
+Mundo.Ajuste<string>("5 - Categorias propias", "Propias").Value = "Pociones=mead,potion;Gemas";
+Mundo.Ajuste<string>("6 - Reglas por item", "CategoriasElegidas").Value = "trophydeer=Gemas";
 Bucle.Clic("Limpiar");
 Bucle.Fotograma();
 Bucle.Clic("Cambiar", "Resina");

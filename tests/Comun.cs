@@ -34,11 +34,11 @@ namespace CofreFijo.Tests
 
         protected static string Pantalla => string.Join("\n", Bucle.Pantalla);
 
-        protected static T Valor<T>(string seccion, string clave) => Mundo.Plugin.Config.Bind(seccion, clave, default(T), "").Value;
+        protected static T Valor<T>(string seccion, string clave) => Mundo.Ajuste<T>(seccion, clave).Value;
 
         protected void Ajustar<T>(string seccion, string clave, T valor)
         {
-            ConfigEntry<T> entrada = Mundo.Plugin.Config.Bind(seccion, clave, valor, "");
+            ConfigEntry<T> entrada = Mundo.Ajuste<T>(seccion, clave);
             T antes = entrada.Value;
             _deshacer.Insert(0, () => entrada.Value = antes);
             entrada.Value = valor;
