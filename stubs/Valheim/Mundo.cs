@@ -11,7 +11,6 @@ public class ZDO
 
     /// <summary>Goes up with every write.</summary>
     public uint DataRevision { get; private set; }
-    public bool m_propio;
 
     public bool IsValid() => true;
 
@@ -32,10 +31,8 @@ public class ZNetView : MonoBehaviour
 
     public ZDO GetZDO() => m_zdo;
 
-    public void ClaimOwnership()
-    {
-        if (m_zdo != null) m_zdo.m_propio = true;
-    }
+    /// <summary>The one client here already owns every object.</summary>
+    public void ClaimOwnership() { }
 }
 
 public class Piece : MonoBehaviour
